@@ -1,0 +1,20 @@
+-- Test data: grant tables, two open protocols, one closed, and the subjects of IRB-1.
+INSERT INTO grants VALUES (1, 'R01-100', 0);
+INSERT INTO grants VALUES (2, 'R01-200', 0);
+INSERT INTO grants VALUES (3, 'K99-300', 1);
+INSERT INTO projects VALUES (10, 'Smith', 1, 1, 'Heart Study');
+INSERT INTO projects VALUES (20, 'Jones', 0, 2, 'Lung Study');
+INSERT INTO projects VALUES (21, 'Jones', 0, 2, 'Lung Followup');
+INSERT INTO projects VALUES (30, 'Old', 2, 3, 'Old Study');
+INSERT INTO certification VALUES ('IRB-1', 0, 'Dr. Smith', 10);
+INSERT INTO certification VALUES ('IRB-2', 0, '', 20);
+INSERT INTO certification VALUES ('IRB-4', 0, ' ', 20);
+INSERT INTO certification VALUES ('IRB-9', 1, 'Other', 30);
+INSERT INTO consent VALUES ('IRB-1', 'Heart Study', 'R01-100', 'Smith', '1/1/1900', '3/1/2024', 'Open', '1/1/1900', 20);
+INSERT INTO consent VALUES ('IRB-3', 'Old Study', 'K99-300', 'Old', '6/1/2020', '6/1/2020', 'Closed', '1/1/2021', 5);
+INSERT INTO consent VALUES ('IRB-5', 'Lung Study', 'R01-200', 'Jones', '1/1/1900', '1/1/1900', 'Open', '1/1/1900', 0);
+INSERT INTO consentsubjects VALUES ('IRB-1', 'Heart Study', 'Ann Lee', '2/10/2024', 34, 'Female', 'Not Hispanic or Latino', 'Active', 'Consented', 'first visit', 1, 'Asian', '');
+INSERT INTO consentsubjects VALUES ('IRB-1', 'Heart Study', 'Ann Lee', '5/10/2024', 34, 'Female', 'Not Hispanic or Latino', 'Active', 'Consented', '', 1, 'Asian', '');
+INSERT INTO consentsubjects VALUES ('IRB-1', 'Heart Study', 'Bo Diaz', '3/15/2024', 12, 'Male', 'Hispanic or Latino', 'Active', 'Consented', '', 1, 'White', '');
+INSERT INTO consentsubjects VALUES ('IRB-1', 'Heart Study', 'Cy Ward', '4/20/2024', 50, 'Male', 'Hispanic or Latino', 'Withdrawn', 'Anonymous', 'called twice', 1, 'Black or African American', 'moved away');
+INSERT INTO consentsubjects VALUES ('IRB-1', 'Heart Study', 'Di Park', '1/5/2024', 8, 'Female', 'Not Reported', 'Active', 'Consented', '', 1, 'White', '');
