@@ -883,7 +883,7 @@ namespace ConsentDb {
 
 			strWhere = "select count(distinct name) as num from consentsubjects where " 
 				+ " Ethnicity like @race "
-				+ "and (race like @name and gender = 'Other' ";
+				+ "and (race like @name and gender = 'Other/Unknown' ";
             strWhere = strWhere + "and IrbId = @irb ";
 			if (nType == 0) strWhere += ") and age < 19 ";
 			else if (nType == 1) strWhere += ") and age >= 19";

@@ -89,6 +89,8 @@ namespace ConsentDb
 		private AutoCompleteStringCollection autoCompleteCollection = new AutoCompleteStringCollection();
 		public delegate void SuggestNamesCallback(string sName);
 		private ToolBarButton toolBarAbout;
+		private ToolBarButton toolBarIrbReport;
+		private ToolBarButton toolBarNihReport;
 		private Login login;
 
 		public Form1()
@@ -179,6 +181,8 @@ namespace ConsentDb
 			this.toolBarDates = new System.Windows.Forms.ToolBarButton();
 			this.imageList1 = new System.Windows.Forms.ImageList(this.components);
 			this.toolBarAbout = new System.Windows.Forms.ToolBarButton();
+			this.toolBarIrbReport = new System.Windows.Forms.ToolBarButton();
+			this.toolBarNihReport = new System.Windows.Forms.ToolBarButton();
 			this.groupBox2.SuspendLayout();
 			this.groupBox1.SuspendLayout();
 			this.SuspendLayout();
@@ -703,7 +707,9 @@ namespace ConsentDb
             this.toolBarSearchName,
             this.toolBarSearchText,
             this.toolBarDates,
-            this.toolBarAbout});
+            this.toolBarAbout,
+            this.toolBarIrbReport,
+            this.toolBarNihReport});
 			this.toolBar1.DropDownArrows = true;
 			this.toolBar1.ImageList = this.imageList1;
 			this.toolBar1.Location = new System.Drawing.Point(0, 0);
@@ -759,6 +765,18 @@ namespace ConsentDb
 			this.toolBarAbout.ImageIndex = 5;
 			this.toolBarAbout.Name = "toolBarAbout";
 			this.toolBarAbout.ToolTipText = "About";
+			// 
+			// toolBarIrbReport
+			// 
+			this.toolBarIrbReport.Name = "toolBarIrbReport";
+			this.toolBarIrbReport.Text = "IRB";
+			this.toolBarIrbReport.ToolTipText = "IRB Consent Report";
+			// 
+			// toolBarNihReport
+			// 
+			this.toolBarNihReport.Name = "toolBarNihReport";
+			this.toolBarNihReport.Text = "NIH";
+			this.toolBarNihReport.ToolTipText = "NIH Consent Report";
 			// 
 			// Form1
 			// 
@@ -1919,6 +1937,14 @@ namespace ConsentDb
 				case 5:
 					ShowAbout();
 					break;
+
+				case 6:
+					ConsentReport(0);
+					break;
+
+				case 7:
+					ConsentReport(1);
+					break;
 			}
 		}
 
@@ -1961,6 +1987,37 @@ namespace ConsentDb
 
 
 			dlg.ShowDialog();
+		}
+
+		private void ConsentReport(int nType)
+		{
+			DlgReport dlg = new DlgReport();
+			dlg.cmd = cmd;
+			dlg.m_nType = nType;
+			dlg.m_strEnrollment = txtEnrollment.Text;
+			if (nType == 0)
+			{
+				dlg.m_strDate = txtIrbDate.Text;
+			}
+			else
+			{
+				dlg.m_strDate = txtNih.Text;
+			}
+
+			ShowReport(ref dlg);
+
+			// Set Date in the report puts today into the matching last-date box; Update saves it.
+			if (dlg.bSetDate)
+			{
+				if (nType == 0)
+				{
+					txtIrbDate.Text = dlg.strToday;
+				}
+				else
+				{
+					txtNih.Text = dlg.strToday;
+				}
+			}
 		}
 
 		public void Show(string Irb, int SubjectId)

@@ -242,7 +242,8 @@ namespace ConsentDb
 
 
             // Init Dates, if requested
-            if( strFrom.Length <= 0 )
+            // A protocol never reported shows its last date as "None".
+            if( strFrom.Length <= 0 || strFrom == "None" )
             {
                 // Set From far into the past
                 dtFrom.Value = DateTime.Parse( "1/1/1900 12:00 AM" );
@@ -735,14 +736,14 @@ namespace ConsentDb
             listView1.Items.Add( item );
 
             // Do reason for withdrawal
-            cmd.CommandText = string.Format( "Select Comment from consentsubjects where status = 'Withdrawn' and IrbId = {0} and {1} ",
+            cmd.CommandText = string.Format( "Select Reason from consentsubjects where status = 'Withdrawn' and IrbId = {0} and {1} ",
                                 IrbId, date );
             SqlDataReader rdr = cmd.ExecuteReader();
 
             while( rdr.Read() )
             {
                 item = new ListViewItem();
-                // GetString throws if a withdrawn record has a null Comment.
+                // GetString throws if a withdrawn record has a null Reason.
                 item.Text = rdr.GetString( 0 );
                 listView1.Items.Add( item );
             }
@@ -994,7 +995,8 @@ namespace ConsentDb
                      }
                 }
 
-                body.Append("</TR>");
+                // One row a line: SMTP servers refuse lines over 1000 characters.
+                body.Append("</TR>\r\n");
             }
 
             body.Append("</table></body></html>");

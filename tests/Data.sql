@@ -1,4 +1,4 @@
--- Test data: grant tables, two open protocols, one closed, and the subjects of IRB-1.
+-- Test data: grant tables, two open protocols, one closed, and the subjects of IRB-1 and IRB-5.
 INSERT INTO grants VALUES (1, 'R01-100', 0);
 INSERT INTO grants VALUES (2, 'R01-200', 0);
 INSERT INTO grants VALUES (3, 'K99-300', 1);
@@ -18,3 +18,6 @@ INSERT INTO consentsubjects VALUES ('IRB-1', 'Heart Study', 'Ann Lee', '5/10/202
 INSERT INTO consentsubjects VALUES ('IRB-1', 'Heart Study', 'Bo Diaz', '3/15/2024', 12, 'Male', 'Hispanic or Latino', 'Active', 'Consented', '', 1, 'White', '');
 INSERT INTO consentsubjects VALUES ('IRB-1', 'Heart Study', 'Cy Ward', '4/20/2024', 50, 'Male', 'Hispanic or Latino', 'Withdrawn', 'Anonymous', 'called twice', 1, 'Black or African American', 'moved away');
 INSERT INTO consentsubjects VALUES ('IRB-1', 'Heart Study', 'Di Park', '1/5/2024', 8, 'Female', 'Not Reported', 'Active', 'Consented', '', 1, 'White', '');
+INSERT INTO consentsubjects VALUES ('IRB-5', 'Lung Study', 'Ed Fox', '2/1/2024', 40, 'Other/Unknown', 'Not Hispanic or Latino', 'Active', 'Consented', '', 3, 'White', '');
+INSERT INTO consentsubjects VALUES ('IRB-5', 'Lung Study', 'Ed Fox', '3/1/2024', 41, 'Other/Unknown', 'Not Hispanic or Latino', 'Active', 'Consented', '', 3, 'White', '');
+INSERT INTO consentsubjects VALUES ('IRB-5', 'Lung Study', 'Flo Ito', '2/5/2024', 10, 'Female', 'Hispanic or Latino', 'Withdrawn', 'Consented', 'parents declined', 3, 'Asian', 'too far');

@@ -82,7 +82,9 @@ namespace ConsentDb.Tests
 				}
 				else if (Dialogs.Count > 0)
 				{
-					Dialogs.Dequeue()(f);
+					// run outside the tick, so that dialogs the handler opens are answered too
+					Action<Form> handler = Dialogs.Dequeue();
+					f.BeginInvoke(handler, f);
 				}
 				else
 				{
