@@ -715,6 +715,7 @@ namespace ConsentDb
 			this.toolBar1.Location = new System.Drawing.Point(0, 0);
 			this.toolBar1.Name = "toolBar1";
 			this.toolBar1.ShowToolTips = true;
+			this.toolBar1.TextAlign = System.Windows.Forms.ToolBarTextAlign.Right;
 			this.toolBar1.Size = new System.Drawing.Size(784, 28);
 			this.toolBar1.TabIndex = 2;
 			this.toolBar1.ButtonClick += new System.Windows.Forms.ToolBarButtonClickEventHandler(this.toolBar1_ButtonClick);
