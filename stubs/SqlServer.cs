@@ -34,7 +34,7 @@ namespace ConsentDb.Stubs
 
 	public class SqlServer
 	{
-		const byte INTN = 0x26, FLTN = 0x6D, DATETIMN = 0x6F, NVARCHAR = 0xE7;
+		const byte INTN = 0x26, DATETIMN = 0x6F, NVARCHAR = 0xE7;
 		// SQL_Latin1_General_CP1_CI_AS
 		static readonly byte[] Collation = { 0x09, 0x04, 0xD0, 0x00, 0x34 };
 		static readonly Regex DatePattern = new Regex(@"^\s*(\d{1,2}/\d{1,2}/\d{4}|\d{4}-\d{2}-\d{2})([ T]\d{1,2}:\d{2}(:\d{2}(\.\d+)?)?(\s*[AaPp][Mm])?)?\s*$");
@@ -72,33 +72,25 @@ namespace ConsentDb.Stubs
 			}
 		}
 
-		// Statements are split at ';' and at GO lines, outside string literals.
+		// Statements are split at ';' outside string literals.
 		static void RunScript(string strScript)
 		{
 			StringBuilder sb = new StringBuilder();
 			bool bQuote = false;
-			foreach (string strLine in strScript.Split('\n'))
+			foreach (char c in strScript)
 			{
-				if (!bQuote && strLine.Trim().Equals("GO", StringComparison.OrdinalIgnoreCase))
+				if (c == '\'')
 				{
-					sb.Append(';');
-					continue;
+					bQuote = !bQuote;
 				}
-				foreach (char c in strLine + "\n")
+				if (c == ';' && !bQuote)
 				{
-					if (c == '\'')
-					{
-						bQuote = !bQuote;
-					}
-					if (c == ';' && !bQuote)
-					{
-						RunStatement(sb.ToString());
-						sb.Length = 0;
-					}
-					else
-					{
-						sb.Append(c);
-					}
+					RunStatement(sb.ToString());
+					sb.Length = 0;
+				}
+				else
+				{
+					sb.Append(c);
 				}
 			}
 			RunStatement(sb.ToString());
@@ -344,77 +336,45 @@ namespace ConsentDb.Stubs
 			Done(w, 0xFE, 0, 0, 0);
 		}
 
+		// The program binds strings (nvarchar) and ints (INTN).
 		static object ReadValue(BinaryReader r)
 		{
 			byte nType = r.ReadByte();
-			switch (nType)
+			if (nType == INTN)
 			{
-				case NVARCHAR:
-				case 0xEF:
-				case 0xA7:
-				case 0xAF:
+				r.ReadByte();
+				byte nLength = r.ReadByte();
+				if (nLength == 0)
 				{
-					ushort nMax = r.ReadUInt16();
-					r.ReadBytes(5);
-					byte[] data;
-					if (nMax == 0xFFFF)
-					{
-						// PLP: total length, then chunks up to a zero length
-						if (r.ReadUInt64() == ulong.MaxValue)
-						{
-							return null;
-						}
-						MemoryStream ms = new MemoryStream();
-						for (int n = r.ReadInt32(); n > 0; n = r.ReadInt32())
-						{
-							ms.Write(r.ReadBytes(n), 0, n);
-						}
-						data = ms.ToArray();
-					}
-					else
-					{
-						ushort nLength = r.ReadUInt16();
-						if (nLength == 0xFFFF)
-						{
-							return null;
-						}
-						data = r.ReadBytes(nLength);
-					}
-					return nType == NVARCHAR || nType == 0xEF ? Encoding.Unicode.GetString(data) : Encoding.Default.GetString(data);
+					return null;
 				}
-				case INTN:
-				case 0x68:
-				case FLTN:
-				case DATETIMN:
-				{
-					r.ReadByte();
-					byte nLength = r.ReadByte();
-					if (nLength == 0)
-					{
-						return null;
-					}
-					byte[] data = r.ReadBytes(nLength);
-					if (nType == FLTN)
-					{
-						return nLength == 8 ? BitConverter.ToDouble(data, 0) : BitConverter.ToSingle(data, 0);
-					}
-					if (nType == DATETIMN)
-					{
-						return FromTds(data);
-					}
-					if (nLength == 1)
-					{
-						return (long) data[0];
-					}
-					if (nLength == 2)
-					{
-						return (long) BitConverter.ToInt16(data, 0);
-					}
-					return nLength == 4 ? BitConverter.ToInt32(data, 0) : BitConverter.ToInt64(data, 0);
-				}
-				default:
-					throw new NotSupportedException("Parameter type 0x" + nType.ToString("X2") + " is not supported");
+				byte[] data = r.ReadBytes(nLength);
+				return nLength == 4 ? BitConverter.ToInt32(data, 0) : BitConverter.ToInt64(data, 0);
 			}
+			if (nType != NVARCHAR)
+			{
+				throw new NotSupportedException("Parameter type 0x" + nType.ToString("X2") + " is not supported");
+			}
+
+			ushort nMax = r.ReadUInt16();
+			r.ReadBytes(5);
+			if (nMax != 0xFFFF)
+			{
+				ushort nLength = r.ReadUInt16();
+				return nLength == 0xFFFF ? null : Encoding.Unicode.GetString(r.ReadBytes(nLength));
+			}
+
+			// nvarchar(max): total length, then chunks up to a zero length
+			if (r.ReadUInt64() == ulong.MaxValue)
+			{
+				return null;
+			}
+			MemoryStream ms = new MemoryStream();
+			for (int n = r.ReadInt32(); n > 0; n = r.ReadInt32())
+			{
+				ms.Write(r.ReadBytes(n), 0, n);
+			}
+			return Encoding.Unicode.GetString(ms.ToArray());
 		}
 
 		// Runs one statement and writes its result: COLMETADATA, ROWs and DONE (DONEINPROC in an RPC),
@@ -508,19 +468,15 @@ namespace ConsentDb.Stubs
 				return NVARCHAR;
 			}
 
-			// An expression: typed by its values.
+			// An expression (count, max, CAST as int): int when its values are whole numbers.
 			byte nType = NVARCHAR;
 			foreach (object[] row in rows)
 			{
-				if (row[nColumn] is string)
+				if (row[nColumn] is string || row[nColumn] is double)
 				{
 					return NVARCHAR;
 				}
-				if (row[nColumn] is double)
-				{
-					nType = FLTN;
-				}
-				else if (row[nColumn] != null && nType != FLTN)
+				if (row[nColumn] != null)
 				{
 					nType = INTN;
 				}
@@ -554,11 +510,6 @@ namespace ConsentDb.Stubs
 				w.Write((byte) 4);
 				w.Write(n);
 			}
-			else if (nType == FLTN)
-			{
-				w.Write((byte) 8);
-				w.Write(Convert.ToDouble(value, CultureInfo.InvariantCulture));
-			}
 			else
 			{
 				// days since 1/1/1900, then 1/300 seconds since midnight
@@ -567,11 +518,6 @@ namespace ConsentDb.Stubs
 				w.Write((int) (dt.Date - new DateTime(1900, 1, 1)).TotalDays);
 				w.Write((uint) Math.Round(dt.TimeOfDay.TotalMilliseconds * 0.3));
 			}
-		}
-
-		static DateTime FromTds(byte[] data)
-		{
-			return new DateTime(1900, 1, 1).AddDays(BitConverter.ToInt32(data, 0)).AddMilliseconds(BitConverter.ToUInt32(data, 4) / 0.3);
 		}
 
 		static void Done(BinaryWriter w, byte nToken, ushort nStatus, ushort nCommand, long nRows)
@@ -612,7 +558,7 @@ namespace ConsentDb.Stubs
 		static object ToIso(object value)
 		{
 			string str = value as string;
-			if (value is DateTime || (str != null && DatePattern.IsMatch(str)))
+			if (str != null && DatePattern.IsMatch(str))
 			{
 				return ToDate(value).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
 			}
