@@ -336,18 +336,20 @@ namespace ConsentDb {
 					+ " and IrbId = @irb"
 					+ " and Pdate between @from and @to order by race";
 			}
+			SqlDataReader rdrRace = null;
 			try {
-				SqlDataReader reader = cmd.ExecuteReader();
-				while (reader.Read ()) {
+				rdrRace = cmd.ExecuteReader();
+				while (rdrRace.Read ()) {
 					// Each distinct race becomes one column, with its counts starting at zero. The
 					// race text also becomes the @name pattern for that column's counts.
-					ethnicity e = new ethnicity(reader.GetString(0));
+					ethnicity e = new ethnicity(rdrRace.GetString(0));
 					lstEth.Add(e);
 				}
-				reader.Close ();
+				rdrRace.Close ();
 			}
 			catch (Exception e) {
 				MessageBox.Show("Query error: " + e.Message);
+				if (rdrRace != null && !rdrRace.IsClosed) rdrRace.Close();
 				cmd.Cancel();
 				return;
 			}
@@ -527,7 +529,7 @@ namespace ConsentDb {
 			// propagates to the caller.
 			SqlDataReader rdr = cmd.ExecuteReader();
 			while (rdr.Read()) {
-				list.Items.Add(rdr.GetString(0));
+				list.Items.Add(rdr.IsDBNull(0) ? string.Empty : rdr.GetString(0));
 			}
 			rdr.Close(); 
 
@@ -586,16 +588,18 @@ namespace ConsentDb {
                         + " and IrbId = @irb"
                         + " and Pdate between @from and @to order by race";
 			}
+			SqlDataReader rdrRace = null;
 			try {
-				SqlDataReader reader = cmd.ExecuteReader();
-				while (reader.Read ()) {
-					ethnicity e = new ethnicity(reader.GetString(0));
+				rdrRace = cmd.ExecuteReader();
+				while (rdrRace.Read ()) {
+					ethnicity e = new ethnicity(rdrRace.GetString(0));
 					lstEth.Add(e);
 				}
-				reader.Close ();
+				rdrRace.Close ();
 			}
 			catch (Exception e) {
 				MessageBox.Show("Query error: " + e.Message);
+				if (rdrRace != null && !rdrRace.IsClosed) rdrRace.Close();
 				cmd.Cancel();
 				return;
 			}
@@ -762,7 +766,7 @@ namespace ConsentDb {
                 + " and Pdate between @from and @to";
 			SqlDataReader rdr = cmd.ExecuteReader();
 			while (rdr.Read()) {
-				list.Items.Add(rdr.GetString(0));
+				list.Items.Add(rdr.IsDBNull(0) ? string.Empty : rdr.GetString(0));
 			}
 			rdr.Close(); 
 
@@ -798,17 +802,16 @@ namespace ConsentDb {
 			// grab the results from the report
 			cmd.CommandText = strWhere + " and Pdate between @from and @to"
 				+" group by gender order by gender ";
+			SqlDataReader reader = null;
 			try {
-				SqlDataReader reader = cmd.ExecuteReader();
+				reader = cmd.ExecuteReader();
 				while (reader.Read ()) {
 					strSql = reader.GetString(0);
 					nCount = reader.GetInt32(1);
-					// Gender values other than exactly "Female" or "Male" all go into nOther. If
-					// more than one such value appears, each later row overwrites the count rather
-					// than adding to it.
+					// Gender values other than exactly "Female" or "Male" are all added into nOther.
 					if (strSql == "Female") e.nFemale = nCount;
 					else if (strSql == "Male") e.nMale = nCount;
-					else e.nOther = nCount;
+					else e.nOther += nCount;
 				
 				}
 				reader.Close ();
@@ -816,6 +819,7 @@ namespace ConsentDb {
 			catch (Exception e1) {
 				// On failure the counts stay at zero, and the report continues with the next race.
 				MessageBox.Show ("Error: " + e1.Message);
+				if (reader != null && !reader.IsClosed) reader.Close();
 				cmd.Cancel();
 			}
 
@@ -883,7 +887,7 @@ namespace ConsentDb {
 
 			strWhere = "select count(distinct name) as num from consentsubjects where " 
 				+ " Ethnicity like @race "
-				+ "and (race like @name and gender = 'Other/Unknown' ";
+				+ "and (race like @name and gender not in ('Female', 'Male') ";
             strWhere = strWhere + "and IrbId = @irb ";
 			if (nType == 0) strWhere += ") and age < 19 ";
 			else if (nType == 1) strWhere += ") and age >= 19";

@@ -889,9 +889,10 @@ namespace ConsentDb
 
 			//irb in consent
 			cmd.CommandText = "select distinct idno from certification where type = 0 order by idno ";
+			SqlDataReader reader = null;
 			try
 			{
-				SqlDataReader reader = cmd.ExecuteReader();
+				reader = cmd.ExecuteReader();
 
 				while (reader.Read())
 				{
@@ -924,6 +925,10 @@ namespace ConsentDb
 			catch (Exception exc)
 			{
 				MessageBox.Show("Error: " + exc.Message + "Combo box fill");
+				if (reader != null && !reader.IsClosed)
+				{
+					reader.Close();
+				}
 				cmd.Cancel();
 			}
 		}
@@ -986,9 +991,10 @@ namespace ConsentDb
 				cmd.CommandText = "select * from consent where Status = 'Closed' order by irb";
 			}
 
+			SqlDataReader reader = null;
 			try
 			{
-				SqlDataReader reader = cmd.ExecuteReader();
+				reader = cmd.ExecuteReader();
 				while (reader.Read())
 				{
 					ListViewItem myItem = new ListViewItem();
@@ -1028,7 +1034,12 @@ namespace ConsentDb
 			catch (Exception exc)
 			{
 				MessageBox.Show("Error: " + exc.Message);
+				if (reader != null && !reader.IsClosed)
+				{
+					reader.Close();
+				}
 				cmd.Cancel();
+				list.EndUpdate();
 				return;
 			}
 
@@ -1136,6 +1147,7 @@ namespace ConsentDb
 					reader.Close();
 				}
 				cmd.Cancel();
+				list.EndUpdate();
 				return;
 			}
 
@@ -1177,9 +1189,10 @@ namespace ConsentDb
 
 			cmd.CommandText = "select projecttitle, grantno from grants inner join projects on grants.grantid = projects.grantid where grantno = @p0";
 			SetParameters(sLabel);
+			SqlDataReader reader = null;
 			try
 			{
-				SqlDataReader reader = cmd.ExecuteReader();
+				reader = cmd.ExecuteReader();
 				while (reader.Read())
 				{
 					string strTmp = reader.GetString(0);
@@ -1192,11 +1205,17 @@ namespace ConsentDb
 			catch (Exception exc)
 			{
 				MessageBox.Show("Error: " + exc.Message);
+				if (reader != null && !reader.IsClosed)
+				{
+					reader.Close();
+				}
 				cmd.Cancel();
 			}
 		}
 		private void btnSubmit_Click(object sender, EventArgs e)
 		{
+			if (cmd == null)
+				return;
             if (ValidateInput() == false)
 				return;
 
@@ -1409,6 +1428,8 @@ namespace ConsentDb
 
 		private void btnIrb_Click(object sender, EventArgs e)
 		{
+			if (cmd == null)
+				return;
 			//do a little validation
 
 			bool bGood = true;
@@ -1523,6 +1544,8 @@ namespace ConsentDb
 
 		private void btnBack_Click(object sender, EventArgs e)
 		{
+			if (cmd == null)
+				return;
 			lvwColumnSorter.SortColumn = 0;
 			lvwColumnSorter.Order = System.Windows.Forms.SortOrder.None;
 			ClearTextBoxes();
@@ -1538,7 +1561,7 @@ namespace ConsentDb
 			{
 				nIrbId = nItemId;
 				strGIrb = list.SelectedItems[0].Text.ToString();
-				strGStudy = list.SelectedItems[0].SubItems[4].Text.ToString();
+				strGStudy = list.SelectedItems[0].SubItems[5].Text.ToString();
 				txtEnrollment.Text = list.SelectedItems[0].SubItems[6].Text;
 				cmbIrb.Text = strGIrb;
 
@@ -1696,7 +1719,7 @@ namespace ConsentDb
 					}
 
 	                //its a date, use consent date to calculate age.
-					strAgeSql = "CAST((datediff(dd,@p2,getdate()) /365.25) as int)";
+					strAgeSql = "CAST((datediff(dd,@p2,@p1) /365.25) as int)";
 				}
 
 				cmd.CommandText = "Update ConsentSubjects set Name = @p0," +
@@ -1731,6 +1754,8 @@ namespace ConsentDb
 
 		private void btnIRBReport_Click(object sender, EventArgs e)
 		{
+			if (cmd == null)
+				return;
 			IRBReport dlg = new IRBReport();
 
 			dlg.IrbId = nIrbId;
@@ -1751,6 +1776,8 @@ namespace ConsentDb
 
 		private void btnNIHReport_Click(object sender, EventArgs e)
 		{
+			if (cmd == null)
+				return;
 			IRBReport dlg = new IRBReport();
 			dlg.IrbId = nIrbId;
 			dlg.cmd = cmd;
@@ -1795,7 +1822,8 @@ namespace ConsentDb
 			if (comment.ShowDialog() == DialogResult.OK)
 			{
 				m_strComment = comment.m_strComment;
-				if (list.SelectedItems.Count > 0)
+				// Protocol rows have no comment cell.
+				if (nMode == 1 && list.SelectedItems.Count > 0)
 				{
 					//update list	
 					int index = this.list.SelectedItems[0].Index;
@@ -1912,6 +1940,9 @@ namespace ConsentDb
 
 		private void toolBar1_ButtonClick(object sender, ToolBarButtonClickEventArgs e)
 		{
+			// Without a login only About works.
+			if (cmd == null && e.Button != toolBarAbout)
+				return;
 			EventArgs evt = new EventArgs();
 			switch (toolBar1.Buttons.IndexOf(e.Button))
 			{
@@ -2066,13 +2097,16 @@ namespace ConsentDb
 
 		private void SuggestNames(string sName)
 		{
+			if (cmd == null)
+				return;
+			SqlDataReader r = null;
 			try
 			{
 				List<string> nameList = new List<string>();
 				GetIrbId(cmbIrb.Text);
 				cmd.CommandText = "select distinct name from consentsubjects where name like '%' + @p0 + '%' and irbid = @p1";
 				SetParameters(sName, nIrbId);
-				SqlDataReader r = cmd.ExecuteReader();
+				r = cmd.ExecuteReader();
 				while (r.Read())
 				{
 					nameList.Add(r.GetString(0));
@@ -2092,8 +2126,13 @@ namespace ConsentDb
 				r.Close();
 
 			}
-			catch (Exception)
+			catch (Exception exc)
 			{
+				MessageBox.Show("Error: " + exc.Message);
+				if (r != null && !r.IsClosed)
+				{
+					r.Close();
+				}
 			}
 		}
 
@@ -2216,6 +2255,10 @@ namespace ConsentDb
 				GC.Collect();
 			}
 
+			// Without a login there is no command or sorter.
+			if (cmd == null)
+				return;
+
 			//clear the col sort to col.0
 			lvwColumnSorter.SortColumn = 0;
 			lvwColumnSorter.Order = System.Windows.Forms.SortOrder.None;
@@ -2236,9 +2279,10 @@ namespace ConsentDb
                 //new record.  fill in info from grantdb
                 cmd.CommandText = "select [name], [piname], grantno, projecttitle from certification inner join projects on certification.projectid = projects.projectid inner join grants on projects.grantid = grants.grantid where idno = @p0";
                 SetParameters(strIrb);
+                SqlDataReader reader = null;
                 try
                 {
-                    SqlDataReader reader = cmd.ExecuteReader();
+                    reader = cmd.ExecuteReader();
                     if (reader.Read())
                     {
                         string strName = reader.GetString(0);
@@ -2259,6 +2303,10 @@ namespace ConsentDb
                 catch (Exception ex)
                 {
                     MessageBox.Show("error on grantdb read: " + ex.Message);
+                    if (reader != null && !reader.IsClosed)
+                    {
+                        reader.Close();
+                    }
                 }
             }
             
@@ -2266,9 +2314,10 @@ namespace ConsentDb
 			if (nIrbId > 0)
 			{
 				cmd.CommandText = string.Format("Select * from consent where Id = {0}", nIrbId);
+				SqlDataReader reader0 = null;
 				try
 				{
-					SqlDataReader reader0 = cmd.ExecuteReader();
+					reader0 = cmd.ExecuteReader();
 					if (reader0.Read())
 					{
 						nIrbId = reader0.GetInt32(0);
@@ -2305,18 +2354,21 @@ namespace ConsentDb
 						strStatus = reader0.GetString(7);
 
 						txtDateClosed.Text = reader0.GetDateTime(8).ToShortDateString();
-
-						reader0.Close();
 					}
 					else
 					{
 						txtIrbDate.Text = "";
 						txtNih.Text = "";
 					}
+					reader0.Close();
 				}
 				catch (Exception exc)
 				{
 					MessageBox.Show("Error: " + exc.Message);
+					if (reader0 != null && !reader0.IsClosed)
+					{
+						reader0.Close();
+					}
 				}
 
 				Update();
@@ -2333,6 +2385,9 @@ namespace ConsentDb
 
 		private void txtName_KeyDown(object sender, KeyEventArgs e)
 		{
+			if (cmd == null)
+				return;
+			SqlDataReader r = null;
 			try
 			{
 				if (e.KeyValue == 13)
@@ -2348,7 +2403,7 @@ namespace ConsentDb
 						// Only the first matching earlier entry fills gender, race and ethnicity.
 						cmd.CommandText = "Select Gender,Race,Ethnicity from consentsubjects where name = @p0 and irbid = @p1";
 						SetParameters(strName, nIrbId);
-						SqlDataReader r = cmd.ExecuteReader();
+						r = cmd.ExecuteReader();
 						if (r.Read())
 						{
 							cmbGender.Text = r.GetString(0);
@@ -2360,9 +2415,13 @@ namespace ConsentDb
 					}
 				}
 			}
-			catch (Exception)
+			catch (Exception exc)
 			{
-
+				MessageBox.Show("Error: " + exc.Message);
+				if (r != null && !r.IsClosed)
+				{
+					r.Close();
+				}
 			}
 		}
 	}

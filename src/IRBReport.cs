@@ -743,8 +743,8 @@ namespace ConsentDb
             while( rdr.Read() )
             {
                 item = new ListViewItem();
-                // GetString throws if a withdrawn record has a null Reason.
-                item.Text = rdr.GetString( 0 );
+                // A withdrawn record with a null Reason lists an empty line.
+                item.Text = rdr.IsDBNull( 0 ) ? string.Empty : rdr.GetString( 0 );
                 listView1.Items.Add( item );
             }
             rdr.Close();

@@ -26,17 +26,24 @@ namespace ConsentDb.Tests
 		Timer timer = new Timer();
 		List<Form> seen = new List<Form>();
 
-		public Harness() : this("consent")
+		public Harness() : this("consent", "")
 		{
 		}
 
-		public Harness(string strPassword)
+		public Harness(string strPassword) : this(strPassword, "")
+		{
+		}
+
+		// strSql runs on the fresh database after tests/Data.sql; a null password cancels the login.
+		public Harness(string strPassword, string strSql)
 		{
 			// The program's dates follow the user's culture; the tests read them as en-US.
 			System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("en-US");
 			string strDb = Path.Combine(Path.GetTempPath(), "consentdb-test.db");
+			string strScript = Path.Combine(Path.GetTempPath(), "consentdb-test.sql");
 			File.Delete(strDb);
-			ProcessStartInfo info = new ProcessStartInfo("mono", string.Format("\"{0}/stubs/bin/SqlServer.exe\" \"{1}\" sa consent {2} \"{0}/db/Core.sql\" \"{0}/tests/Data.sql\"", Root, strDb, Port));
+			File.WriteAllText(strScript, strSql);
+			ProcessStartInfo info = new ProcessStartInfo("mono", string.Format("\"{0}/stubs/bin/SqlServer.exe\" \"{1}\" sa consent {2} \"{0}/db/Core.sql\" \"{0}/tests/Data.sql\" \"{3}\"", Root, strDb, Port, strScript));
 			info.UseShellExecute = false;
 			info.RedirectStandardOutput = true;
 			stub = Process.Start(info);
@@ -50,7 +57,7 @@ namespace ConsentDb.Tests
 				Get<Control>(login, "txtUser").Text = "sa";
 				Get<Control>(login, "txtPassword").Text = strPassword;
 				Get<Control>(login, "txtServer").Text = "localhost," + Port;
-				Click(login, "btnOK");
+				Click(login, strPassword == null ? "btnCancel" : "btnOK");
 			});
 			Main = new Form1();
 			Main.Show();

@@ -48,6 +48,13 @@ namespace ConsentDb.Tests
 				Assert.AreEqual(3, Items(h, "cmbGender").Length);
 				Assert.IsEmpty(h.Messages);
 			}
+			// a null in a lookup table: the error is shown and the protocols are still listed
+			using (Harness h = new Harness("consent", "UPDATE projects SET piname = NULL WHERE projectid = 20"))
+			{
+				Assert.AreEqual(1, h.Messages.Count);
+				StringAssert.EndsWith("Combo box fill", h.Messages[0]);
+				Assert.AreEqual(2, h.Rows().Count);
+			}
 		}
 
 		[Test]
@@ -60,6 +67,18 @@ namespace ConsentDb.Tests
 				Assert.IsEmpty(h.Rows());
 				Assert.IsEmpty(Items(h, "cmbIrb"));
 			}
+			// cancelled: typing an IRB or a name, the toolbar, Back, Submit and the report button do nothing
+			using (Harness h = new Harness(null))
+			{
+				h.Type("cmbIrb", "IRB-1");
+				h.Type("txtName", "Ann");
+				h.Toolbar(0);
+				h.Click("btnBack");
+				h.Click("btnSubmit");
+				h.Click("btnIRBReport");
+				Assert.IsEmpty(h.Rows());
+				Assert.IsEmpty(h.Messages);
+			}
 		}
 
 		[Test]
@@ -71,6 +90,13 @@ namespace ConsentDb.Tests
 				Assert.AreEqual(new string[] { "IRB-3|K99-300|6/1/2020|Old|6/1/2020|Old Study|5" }, h.Rows().ToArray());
 				h.Toolbar(0);
 				Assert.AreEqual(2, h.Rows().Count);
+
+				// a null column: the error is shown and the next list still loads
+				h.Scalar("update consent set investigator = null where irb = 'IRB-5'");
+				h.Toolbar(0);
+				h.Toolbar(1);
+				Assert.AreEqual(1, h.Messages.Count);
+				Assert.AreEqual(1, h.Rows().Count);
 			}
 		}
 
@@ -92,6 +118,12 @@ namespace ConsentDb.Tests
 					"Bo Diaz|3/15/2024|12|Male|Hispanic or Latino|White|Active|Consented||",
 					"Ann Lee|2/10/2024|34|Female|Not Hispanic or Latino|Asian|Active|Consented|first visit|",
 					"Di Park|1/5/2024|8|Female|Not Reported|White|Active|Consented||" }, h.Rows().ToArray());
+
+				// a null column in the consent row: the error is shown and the subjects still load
+				h.Scalar("update consent set status = null where irb = 'IRB-5'");
+				h.Type("cmbIrb", "IRB-5");
+				Assert.AreEqual(1, h.Messages.Count);
+				Assert.AreEqual(3, h.Rows().Count);
 			}
 		}
 
@@ -109,6 +141,14 @@ namespace ConsentDb.Tests
 
 				Harness.Call(Harness.Get<ComboBox>(h.Main, "cmbGrant"), "OnLeave", EventArgs.Empty);
 				CollectionAssert.AreEquivalent(new object[] { "Lung Study", "Lung Followup" }, Items(h, "cmbStudy"));
+
+				// null columns in the grant tables: each error is shown and the next query still runs
+				h.Scalar("update certification set name = null where idno = 'IRB-4'");
+				h.Type("cmbIrb", "IRB-4");
+				h.Scalar("update projects set projecttitle = null where projectid = 21");
+				Harness.Call(Harness.Get<ComboBox>(h.Main, "cmbGrant"), "OnLeave", EventArgs.Empty);
+				Assert.AreEqual(2, h.Messages.Count);
+				Assert.AreEqual(0, h.Scalar("select count(*) from consent where irb = 'IRB-4'"));
 			}
 		}
 
@@ -205,6 +245,11 @@ namespace ConsentDb.Tests
 				h.Type("txtAge", "13");
 				h.Click("btnUpdate");
 				CollectionAssert.Contains(h.Rows(), "Bo Diaz Jr|3/15/2024|13|Male|Hispanic or Latino|White|Active|Consented||");
+				// a birthdate counts to the consent date: one day short of 13 years
+				h.Activate("Bo Diaz Jr");
+				h.Type("txtAge", "3/16/2011");
+				h.Click("btnUpdate");
+				CollectionAssert.Contains(h.Rows(), "Bo Diaz Jr|3/15/2024|12|Male|Hispanic or Latino|White|Active|Consented||");
 
 				h.Activate("Di Park");
 				h.Click("btnDelete");
@@ -219,6 +264,13 @@ namespace ConsentDb.Tests
 		{
 			using (Harness h = new Harness())
 			{
+				// in the protocol list a confirmed comment leaves the row as it is
+				Harness.Get<ListView>(h.Main, "list").Items[0].Selected = true;
+				Harness.Call(Harness.Get<Control>(h.Main, "txtName"), "OnLeave", EventArgs.Empty);
+				h.Dialogs.Enqueue(delegate(Form f) { Harness.Click(f, "btnOK"); });
+				h.Click("btnComment");
+				Assert.AreEqual("IRB-1|R01-100|1/1/1900|Smith|3/1/2024|Heart Study|20", h.Rows()[0]);
+
 				h.Activate("IRB-1");
 				h.Activate("Cy Ward");
 				string strShown = null;
@@ -269,6 +321,12 @@ namespace ConsentDb.Tests
 				Assert.AreEqual("Male", Text(h, "cmbGender"));
 				Assert.AreEqual("Black or African American", Text(h, "cmbRace"));
 				Assert.AreEqual("Hispanic or Latino", Text(h, "cmbEthnicity"));
+
+				// a failed lookup is shown and leaves the connection usable
+				h.Scalar("update consentsubjects set race = null where name = 'Cy Ward'");
+				Harness.Call(Harness.Get<Control>(h.Main, "txtName"), "OnKeyDown", new KeyEventArgs(Keys.Enter));
+				Assert.AreEqual(1, h.Messages.Count);
+				Assert.AreEqual(1, h.Scalar("select count(*) from consentsubjects where name = 'Cy Ward'"));
 			}
 		}
 

@@ -52,6 +52,12 @@ namespace ConsentDb.Tests
 				// out of the unique subjects, and Ann Lee's record in range counts as a repeat.
 				Assert.AreEqual(new string[] { "3/1/2024|to|" + Today, "Total Subjects:|3", "Unique Subjects:|2", "Repeat Subjects:|1" },
 					new string[] { update[1], update[4], update[5], update[6] });
+
+				// a withdrawal without a reason lists an empty line
+				h.Scalar("update consentsubjects set reason = null where name = 'Cy Ward'");
+				h.Toolbar(0);
+				IrbReport(h, delegate(Form f) { rows = Harness.Rows(Harness.Get<ListView>(f, "listView1")); });
+				Assert.AreEqual(new string[] { "Total Withdrawls: |1", "" }, rows.GetRange(rows.Count - 2, 2).ToArray());
 				Assert.IsEmpty(h.Messages);
 			}
 		}
@@ -175,6 +181,17 @@ namespace ConsentDb.Tests
 				Assert.AreEqual("Last Report = 1/1/1900        Total Subjects: 2        Total Withdrawn: 1", rows[0]);
 				Assert.AreEqual(new string[] { "Female|0|0", "Male|0|0", "Other/Unknown|0|1", "Total|0|1" }, rows.GetRange(9, 4).ToArray());
 				Assert.AreEqual("None", Harness.Get<Control>(h.Main, "txtNih").Text);
+
+				// genders other than Female and Male count as Other/Unknown; a withdrawal without a
+				// comment lists an empty line
+				h.Type("txtIrbDate", "None");
+				h.Scalar("update consentsubjects set comment = null where name = 'Flo Ito'");
+				h.Scalar("insert into consentsubjects values ('IRB-5', 'Lung Study', 'Gil Roe', '2/2/2024', 60, 'Other', 'Not Reported', 'Active', 'Consented', '', 3, 'White', '')");
+				h.Scalar("insert into consentsubjects values ('IRB-5', 'Lung Study', 'Hal Roe', '2/3/2024', 61, 'Unknown', 'Not Reported', 'Active', 'Consented', '', 3, 'White', '')");
+				rows = ConsentReport(h, 6, delegate(Form f) { });
+				Assert.AreEqual(new string[] { "Other/Unknown|0|4", "" }, new string[] { rows[17], rows[rows.Count - 1] });
+				rows = ConsentReport(h, 7, delegate(Form f) { });
+				Assert.AreEqual(new string[] { "Other/Unknown|0|3", "" }, new string[] { rows[11], rows[rows.Count - 1] });
 			}
 		}
 
@@ -196,6 +213,16 @@ namespace ConsentDb.Tests
 				// every race with a Hispanic subject in any protocol is a column; the counts are this protocol's
 				Assert.AreEqual(new string[] { " |Asian|Black or African American|White", "Children", "Female|1|0|0" }, query.GetRange(1, 3).ToArray());
 				Assert.AreEqual("Total|1|0|0", query[18]);
+
+				// a null race: each report shows the error and the connection stays usable
+				h.Scalar("update consentsubjects set race = null where name = 'Flo Ito'");
+				ConsentReport(h, 6, delegate(Form f) { });
+				Assert.AreEqual(1, h.Scalar("select count(*) from consentsubjects where race is null"));
+				ConsentReport(h, 7, delegate(Form f) { });
+				h.Toolbar(0);
+				Assert.AreEqual(2, h.Messages.Count);
+				StringAssert.StartsWith("Query error: ", h.Messages[1]);
+				Assert.AreEqual(2, h.Rows().Count);
 			}
 		}
 	}
