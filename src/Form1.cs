@@ -1107,7 +1107,6 @@ namespace ConsentDb
 
 
 			//list out subjects
-			header = new ColumnHeader();
 
 			// Column positions read below are fixed by the table layout: 3 name, 4 date, 5 age, 6
 			// gender, 7 ethnicity, 12 race, 8 status, 9 sample, 10 comment, 13 reason. They must
@@ -1395,7 +1394,7 @@ namespace ConsentDb
 					reader.Close();
 
 					//get the id of the row we just inserted.
-					cmd.CommandText = string.Format("Select max(id)as num from consent");
+					cmd.CommandText = "Select max(id)as num from consent";
 					reader = cmd.ExecuteReader();
 					if (reader.Read())
 					{
@@ -1943,7 +1942,6 @@ namespace ConsentDb
 			// Without a login only About works.
 			if (cmd == null && e.Button != toolBarAbout)
 				return;
-			EventArgs evt = new EventArgs();
 			switch (toolBar1.Buttons.IndexOf(e.Button))
 			{
 				case 0:
@@ -2055,8 +2053,7 @@ namespace ConsentDb
 		public void Show(string Irb, int SubjectId)
 		{
 			cmbIrb.Text = Irb;
-			EventArgs evt = new EventArgs();
-			cmbIrb_Leave(list, evt);
+			cmbIrb_Leave(list, EventArgs.Empty);
 
 
 			cmd.CommandText = string.Format("Select * from consentsubjects where id = {0}", SubjectId);
@@ -2268,7 +2265,6 @@ namespace ConsentDb
 			string strStudy = "";
 			if (strIrb.Length == 0)
 				return;
-			string aStrLabel = sender.ToString();
 
             GetIrbId(strIrb);
 
@@ -2390,7 +2386,7 @@ namespace ConsentDb
 			SqlDataReader r = null;
 			try
 			{
-				if (e.KeyValue == 13)
+				if (e.KeyCode == Keys.Enter)
 				{//enter key, check for already existing subject
 					if (!txtName.Text.Trim().Equals(""))
 					{
