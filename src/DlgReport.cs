@@ -963,7 +963,7 @@ namespace ConsentDb {
 				// start with second column, first column never
 				// has anything in it
 				for (i=1; i < nCount; i++) {
-					str = list.Columns[i].Text.ToString();
+					str = list.Columns[i].Text;
 					// Header names longer than 17 characters are cut to 16, so they fit in the 120
 					// pt column width (20*6).
 					if (str.Length > 17) str = str.Substring(0, 16);
@@ -975,13 +975,13 @@ namespace ConsentDb {
 					// Page one shows only the count tables. The comment rows are printed on page
 					// two.
 					if (list.Items[i].Text == "Withdrawl Comments") break;
-					e.Graphics.DrawString (list.Items[i].Text.ToString(), fItem, 
+					e.Graphics.DrawString (list.Items[i].Text, fItem, 
 						Brushes.Black, foffset, 28 * flineheight + (i*3*flineheight));
 
 					// walk items in the columns
 					for (nSub = 1; nSub < nCount; nSub++) {
 						if (list.Items[i].SubItems.Count > nSub) {
-							e.Graphics.DrawString (list.Items[i].SubItems[nSub].Text.ToString(), fItem, 
+							e.Graphics.DrawString (list.Items[i].SubItems[nSub].Text, fItem, 
 								Brushes.Black, nSub * 20 * foffset, 28 * flineheight + (i*3*flineheight));
 						}
 					}

@@ -1176,7 +1176,7 @@ namespace ConsentDb
 
 		private void FillStudy()
 		{
-			string sLabel = cmbGrant.Text.ToString();
+			string sLabel = cmbGrant.Text;
 
 			// A blank grant leaves the current study choices unchanged.
 			if (sLabel.Length == 0)
@@ -1258,7 +1258,7 @@ namespace ConsentDb
 
 			try
 			{
-				DateTime.Parse(txtDate.Text.ToString());
+				DateTime.Parse(txtDate.Text);
 			}
 			catch (Exception)
 			{
@@ -1318,20 +1318,20 @@ namespace ConsentDb
 
         private bool Write()
         {
-			string strGrant = cmbGrant.Text.ToString();
-			string strInvestigator = cmbInvestigator.Text.ToString();
-			string strStudy = cmbStudy.Text.ToString();			
+			string strGrant = cmbGrant.Text;
+			string strInvestigator = cmbInvestigator.Text;
+			string strStudy = cmbStudy.Text;			
 
-			string strIrb = cmbIrb.Text.ToString();
-			string strName = txtName.Text.ToString();
-			string strDate = txtDate.Text.ToString();
-			string strAge = txtAge.Text.ToString();
-			string strGender = cmbGender.Text.ToString();
-			string strEthnicity = cmbEthnicity.Text.ToString();
+			string strIrb = cmbIrb.Text;
+			string strName = txtName.Text;
+			string strDate = txtDate.Text;
+			string strAge = txtAge.Text;
+			string strGender = cmbGender.Text;
+			string strEthnicity = cmbEthnicity.Text;
 			string strRace = cmbRace.Text;
 			string strSample, strStatus;
-			strSample = cmbSample.Text.ToString();
-			strStatus = cmbStatus.Text.ToString();
+			strSample = cmbSample.Text;
+			strStatus = cmbStatus.Text;
 			string strReason = txtReasonWithdraw.Text.Trim();
 			string strAgeSql = "@p4";
 
@@ -1451,8 +1451,8 @@ namespace ConsentDb
 			}
 
 			DateTime dtNih, dtIrb;
-			string strNih = txtNih.Text.ToString();
-			string strIrb = txtIrbDate.Text.ToString();
+			string strNih = txtNih.Text;
+			string strIrb = txtIrbDate.Text;
 			if (strNih.Length == 0)
 				strNih = "None";
 
@@ -1503,9 +1503,9 @@ namespace ConsentDb
 				}				
 			}
 
-			string cmbIrbText = cmbIrb.Text.ToString();
-			string cmbStudyText = cmbStudy.Text.ToString();
-			string cmbGrantText = cmbGrant.Text.ToString();
+			string cmbIrbText = cmbIrb.Text;
+			string cmbStudyText = cmbStudy.Text;
+			string cmbGrantText = cmbGrant.Text;
 
 			// @p5 is the row id and comes sixth in the SetParameters call, even though it appears
 			// last in the SQL text.
@@ -1559,8 +1559,8 @@ namespace ConsentDb
 			if (nMode == 0)
 			{
 				nIrbId = nItemId;
-				strGIrb = list.SelectedItems[0].Text.ToString();
-				strGStudy = list.SelectedItems[0].SubItems[5].Text.ToString();
+				strGIrb = list.SelectedItems[0].Text;
+				strGStudy = list.SelectedItems[0].SubItems[5].Text;
 				txtEnrollment.Text = list.SelectedItems[0].SubItems[6].Text;
 				cmbIrb.Text = strGIrb;
 
@@ -1659,13 +1659,13 @@ namespace ConsentDb
 				string strName, strDate, strAge, strGender, strEthnicity, strStatus, strSample, strReason;
 				string strRace = cmbRace.Text;
 
-				strName = txtName.Text.ToString();
-				strDate = txtDate.Text.ToString();
-				strAge = txtAge.Text.ToString();
-				strGender = cmbGender.Text.ToString();
-				strEthnicity = cmbEthnicity.Text.ToString();
-				strStatus = cmbStatus.Text.ToString();
-				strSample = cmbSample.Text.ToString();
+				strName = txtName.Text;
+				strDate = txtDate.Text;
+				strAge = txtAge.Text;
+				strGender = cmbGender.Text;
+				strEthnicity = cmbEthnicity.Text;
+				strStatus = cmbStatus.Text;
+				strSample = cmbSample.Text;
 				strReason = txtReasonWithdraw.Text.Trim();
 				string strAgeSql = "@p2";
 
@@ -1761,9 +1761,9 @@ namespace ConsentDb
 			dlg.cmd = cmd;
 			dlg.main = this;
 
-			dlg.strIrb = cmbIrb.Text.ToString();
-			dlg.strStudy = cmbStudy.Text.ToString();
-			dlg.strGrant = cmbGrant.Text.ToString();
+			dlg.strIrb = cmbIrb.Text;
+			dlg.strStudy = cmbStudy.Text;
+			dlg.strGrant = cmbGrant.Text;
 			dlg.strFrom = txtIrbDate.Text;
 			dlg.strTo = txtMaxDate.Text;
 			dlg.strEnrollment = txtEnrollment.Text;
@@ -1782,9 +1782,9 @@ namespace ConsentDb
 			dlg.cmd = cmd;
 			dlg.main = this;
 
-			dlg.strIrb = cmbIrb.Text.ToString();
-			dlg.strStudy = cmbStudy.Text.ToString();
-			dlg.strGrant = cmbGrant.Text.ToString();
+			dlg.strIrb = cmbIrb.Text;
+			dlg.strStudy = cmbStudy.Text;
+			dlg.strGrant = cmbGrant.Text;
 			dlg.strFrom = txtNih.Text;
 			dlg.strTo = txtMaxDate.Text;
 			dlg.strEnrollment = txtEnrollment.Text;
@@ -1796,10 +1796,10 @@ namespace ConsentDb
 
 		private void ShowReport(ref DlgReport dlg)
 		{
-			dlg.m_strIrb = cmbIrb.Text.ToString();
-			dlg.m_strStudy = cmbStudy.Text.ToString();
-			dlg.m_strGrant = cmbGrant.Text.ToString();
-			dlg.m_strMaxDate = txtMaxDate.Text.ToString();
+			dlg.m_strIrb = cmbIrb.Text;
+			dlg.m_strStudy = cmbStudy.Text;
+			dlg.m_strGrant = cmbGrant.Text;
+			dlg.m_strMaxDate = txtMaxDate.Text;
             dlg.bMode = bMode;
 			dlg.m_nId = nIrbId;
 			
@@ -2261,7 +2261,7 @@ namespace ConsentDb
 			lvwColumnSorter.Order = System.Windows.Forms.SortOrder.None;
 			
 			//update name
-			string strIrb = cmbIrb.Text.ToString();
+			string strIrb = cmbIrb.Text;
 			string strStudy = "";
 			if (strIrb.Length == 0)
 				return;
