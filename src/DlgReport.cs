@@ -39,7 +39,7 @@ namespace ConsentDb {
 		public int m_nWithdraw;
 
 		private System.Windows.Forms.ListView list;
-		public bool bMode;
+		public bool bShowAll;
 		private System.Windows.Forms.Button btnQuery;
 		private System.Windows.Forms.Label label5;
 		private System.Windows.Forms.ComboBox cmbRace;
@@ -322,7 +322,7 @@ namespace ConsentDb {
 			}
 
 			// build list
-			if (bMode)	{
+			if (bShowAll)	{
 				// run && just fill races
 				cmd.CommandText = "Select Distinct race from consentsubjects where " 
 					+ "   Ethnicity like @race order by race";
@@ -574,7 +574,7 @@ namespace ConsentDb {
 			}
 
 			// build list
-			if (bMode)	{
+			if (bShowAll)	{
 				// run && just fill races
 					cmd.CommandText = "Select Distinct race from consentsubjects where " 
 						+ " Ethnicity like @race order by race";

@@ -65,7 +65,7 @@ namespace ConsentDb
 		public string strGStudy;
 		private int nOpen = 1;
 		private int nMode;
-		private bool bMode;
+		private bool bShowAll;
 		private Label label14;
 		private ComboBox cmbRace;
 		private ToolBar toolBar1;
@@ -1800,7 +1800,7 @@ namespace ConsentDb
 			dlg.m_strStudy = cmbStudy.Text;
 			dlg.m_strGrant = cmbGrant.Text;
 			dlg.m_strMaxDate = txtMaxDate.Text;
-            dlg.bMode = bMode;
+            dlg.bShowAll = bShowAll;
 			dlg.m_nId = nIrbId;
 			
 			// An empty or "None" start date becomes 1/1/1900 so the report covers all records.
@@ -1880,11 +1880,11 @@ namespace ConsentDb
 		{
 			if (checkAll.Checked)
 			{
-				bMode = true;
+				bShowAll = true;
 			}
 			else
 			{
-				bMode = false;
+				bShowAll = false;
 			}
 		}
         #endregion
