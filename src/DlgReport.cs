@@ -42,20 +42,20 @@ namespace ConsentDb {
 		public bool bShowAll;
 		private System.Windows.Forms.Button btnQuery;
 		private System.Windows.Forms.Label label5;
-		private System.Windows.Forms.ComboBox cmbRace;
+		private System.Windows.Forms.ComboBox cmbEthnicity;
 		private int nPage;
 
 		public string strToday = DateTime.Now.ToShortDateString();
-		private string strRace = "%%";
+		private string strEthnicity = "%%";
 
-		// ethnicity
-		protected struct ethnicity {
+		// race
+		protected struct race {
 			public string strName;
 			public int nMale;
 			public int nFemale;
 			public int nOther;
 
-			public ethnicity (string str) {
+			public race (string str) {
 				strName = str;
 				nMale = 0;
 				nFemale = 0;
@@ -63,7 +63,7 @@ namespace ConsentDb {
 			}
 		}
 
-		private ArrayList lstEth = new ArrayList();
+		private ArrayList lstRace = new ArrayList();
 
 		//  ctor
 		public DlgReport() {
@@ -73,7 +73,7 @@ namespace ConsentDb {
 			InitializeComponent();
 			printDocument1.PrintPage += new System.Drawing.Printing.PrintPageEventHandler(this.pd_PrintPage);
 			printDocument1.EndPrint += new System.Drawing.Printing.PrintEventHandler(this.printDocument1_EndPrint);
-			cmbRace.SelectedIndex = 0;
+			cmbEthnicity.SelectedIndex = 0;
 		}
 
 		/// <summary>
@@ -107,7 +107,7 @@ namespace ConsentDb {
             this.printDocument1 = new System.Drawing.Printing.PrintDocument();
 			this.btnQuery = new System.Windows.Forms.Button();
 			this.label5 = new System.Windows.Forms.Label();
-			this.cmbRace = new System.Windows.Forms.ComboBox();
+			this.cmbEthnicity = new System.Windows.Forms.ComboBox();
 			this.SuspendLayout();
 			// 
 			// list
@@ -199,24 +199,24 @@ namespace ConsentDb {
 			this.label5.Text = "Ethnicity:";
 			this.label5.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
 			// 
-			// cmbRace
+			// cmbEthnicity
 			// 
-			this.cmbRace.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
-			this.cmbRace.Items.AddRange(new object[] {
+			this.cmbEthnicity.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
+			this.cmbEthnicity.Items.AddRange(new object[] {
 														 "All",
 														 "Hispanic or Latino",
 														 "Not Hispanic or Latino",
 														 "Not Reported"});
-			this.cmbRace.Location = new System.Drawing.Point(80, 8);
-			this.cmbRace.Name = "cmbRace";
-			this.cmbRace.Size = new System.Drawing.Size(121, 21);
-			this.cmbRace.TabIndex = 11;
+			this.cmbEthnicity.Location = new System.Drawing.Point(80, 8);
+			this.cmbEthnicity.Name = "cmbEthnicity";
+			this.cmbEthnicity.Size = new System.Drawing.Size(121, 21);
+			this.cmbEthnicity.TabIndex = 11;
 			// 
 			// DlgReport
 			// 
 			this.AutoScaleBaseSize = new System.Drawing.Size(5, 13);
 			this.ClientSize = new System.Drawing.Size(744, 509);
-			this.Controls.Add(this.cmbRace);
+			this.Controls.Add(this.cmbEthnicity);
 			this.Controls.Add(this.label5);
 			this.Controls.Add(this.btnQuery);
 			this.Controls.Add(this.label4);
@@ -256,7 +256,7 @@ namespace ConsentDb {
 		/// and date range.
 		/// </summary>
 		private void SetQueryParams() {
-			SetParam("@race", strRace);
+			SetParam("@ethnicity", strEthnicity);
 			SetParam("@irb", m_nId.ToString());
 			SetParam("@from", m_strDate);
 			SetParam("@to", m_strMaxDate);
@@ -276,7 +276,7 @@ namespace ConsentDb {
 			// here, or repeated queries would keep extending it.
 			label4.Text = "Last Report = " + m_strDate;
 
-			lstEth.Clear();
+			lstRace.Clear();
 
 			// The type is 0 for the IRB format, which counts rows grouped by gender. Any other
 			// value gives the NIH format, which counts distinct names per gender.
@@ -291,7 +291,7 @@ namespace ConsentDb {
 
 			// run total number of subjects first
 			cmd.CommandText = "Select count(*) from consentsubjects where " 
-				+ " Ethnicity like @race "
+				+ " Ethnicity like @ethnicity "
 				+ " and IrbId = @irb"
 				+ " and Pdate between @from and @to";
 			try {
@@ -304,7 +304,7 @@ namespace ConsentDb {
 
 				// get total of withdrawn
 				cmd.CommandText = "Select count(distinct name) from consentsubjects where Status = 'Withdrawn' and " 
-					+ " Ethnicity like @race "
+					+ " Ethnicity like @ethnicity "
 					+ " and IrbId = @irb"
 					+ " and Pdate between @from and @to";
 				reader = cmd.ExecuteReader();
@@ -325,14 +325,14 @@ namespace ConsentDb {
 			if (bShowAll)	{
 				// run && just fill races
 				cmd.CommandText = "Select Distinct race from consentsubjects where " 
-					+ "   Ethnicity like @race order by race";
+					+ "   Ethnicity like @ethnicity order by race";
 
 			}
 			else  {
 				// and cond && fill races
 				cmd.CommandText = "Select Distinct race from consentsubjects " 
 					+ " where " 
-					+ " Ethnicity like @race "
+					+ " Ethnicity like @ethnicity "
 					+ " and IrbId = @irb"
 					+ " and Pdate between @from and @to order by race";
 			}
@@ -342,8 +342,8 @@ namespace ConsentDb {
 				while (rdrRace.Read ()) {
 					// Each distinct race becomes one column, with its counts starting at zero. The
 					// race text also becomes the @name pattern for that column's counts.
-					ethnicity e = new ethnicity(rdrRace.GetString(0));
-					lstEth.Add(e);
+					race e = new race(rdrRace.GetString(0));
+					lstRace.Add(e);
 				}
 				rdrRace.Close ();
 			}
@@ -354,28 +354,28 @@ namespace ConsentDb {
 				return;
 			}
 			// Clearing the ListView removes its columns as well as its items, so the headers are
-			// rebuilt from lstEth every time.
+			// rebuilt from lstRace every time.
 			list.Clear ();
 
-			// build list from lstEth
+			// build list from lstRace
 			ColumnHeader h = new ColumnHeader();
 			h.Text = " ";
 			h.Width = 100;
 			list.Columns.Add(h);
 
 			int i;
-			for (i=0; i < lstEth.Count; i++) {
-				ethnicity e = (ethnicity) lstEth[i];
+			for (i=0; i < lstRace.Count; i++) {
+				race e = (race) lstRace[i];
 				h = new ColumnHeader();
 				h.Text = e.strName;
 				h.Width = 100;
 				list.Columns.Add(h);
-				// The ethnicity struct is a value type, and the ArrayList holds a boxed copy of
+				// The race struct is a value type, and the ArrayList holds a boxed copy of
 				// it. GetData fills the local copy, which must then be written back. Without the
 				// remove-and-insert, the list would keep zero counts.
 				GetData (ref e, 0);
-				lstEth.RemoveAt(i);
-				lstEth.Insert(i,e);
+				lstRace.RemoveAt(i);
+				lstRace.Insert(i,e);
 			}
 
 			ListViewItem item;
@@ -391,10 +391,10 @@ namespace ConsentDb {
 			item3.Text = "Other/Unknown";
 			item4.Text = "Total";
 
-			// Each row carries one sub-item per race, in lstEth order. This keeps the cells
+			// Each row carries one sub-item per race, in lstRace order. This keeps the cells
 			// aligned under the headers added earlier.
-			for (i=0; i < lstEth.Count; i++) {
-				ethnicity e = (ethnicity) lstEth[i];
+			for (i=0; i < lstRace.Count; i++) {
+				race e = (race) lstRace[i];
 				ListViewItem.ListViewSubItem sub;
 				sub = new ListViewItem.ListViewSubItem();
 				sub.Text = e.nFemale.ToString();
@@ -423,11 +423,11 @@ namespace ConsentDb {
 			list.Items.Add(item4);
 
 			// adults
-			for (i=0; i < lstEth.Count; i++) {
-				ethnicity e = (ethnicity) lstEth[i];
+			for (i=0; i < lstRace.Count; i++) {
+				race e = (race) lstRace[i];
 				GetData (ref e, 1);
-				lstEth.RemoveAt(i);
-				lstEth.Insert(i,e);
+				lstRace.RemoveAt(i);
+				lstRace.Insert(i,e);
 			}
 			item = new ListViewItem ();
 			item.Text = " ";
@@ -443,8 +443,8 @@ namespace ConsentDb {
 			item2.Text = "Male";
 			item3.Text = "Other/Unknown";
 			item4.Text = "Total";
-			for (i=0; i < lstEth.Count; i++) {
-				ethnicity e = (ethnicity) lstEth[i];
+			for (i=0; i < lstRace.Count; i++) {
+				race e = (race) lstRace[i];
 				ListViewItem.ListViewSubItem sub;
 				sub = new ListViewItem.ListViewSubItem();
 				sub.Text = e.nFemale.ToString();
@@ -471,11 +471,11 @@ namespace ConsentDb {
 
 
 			// totals
-			for (i=0; i < lstEth.Count; i++) {
-				ethnicity e = (ethnicity) lstEth[i];
+			for (i=0; i < lstRace.Count; i++) {
+				race e = (race) lstRace[i];
 				GetData (ref e, 2);
-				lstEth.RemoveAt(i);
-				lstEth.Insert(i,e);
+				lstRace.RemoveAt(i);
+				lstRace.Insert(i,e);
 			}
 			item = new ListViewItem ();
 			item.Text = " ";
@@ -491,8 +491,8 @@ namespace ConsentDb {
 			item2.Text = "Male";
 			item3.Text = "Other/Unknown";
 			item4.Text = "Total";
-			for (i=0; i < lstEth.Count; i++) {
-				ethnicity e = (ethnicity) lstEth[i];
+			for (i=0; i < lstRace.Count; i++) {
+				race e = (race) lstRace[i];
 				ListViewItem.ListViewSubItem sub;
 				sub = new ListViewItem.ListViewSubItem();
 				sub.Text = e.nFemale.ToString();
@@ -522,7 +522,7 @@ namespace ConsentDb {
 			list.Items.Add("Withdrawl Comments");
 
 			cmd.CommandText = "Select comment from consentsubjects where Status = 'Withdrawn' and " 
-				+ " Ethnicity like @race "
+				+ " Ethnicity like @ethnicity "
 				+ " and IrbId = @irb"
 				+ " and Pdate between @from and @to";
 			// This reader has no try block, unlike the queries above. A database error here
@@ -543,7 +543,7 @@ namespace ConsentDb {
 			// In the NIH format a subject is counted once per name, even if the name appears in
 			// several records.
 			cmd.CommandText = "Select count(distinct name) from consentsubjects where " 
-				+ " Ethnicity like @race "
+				+ " Ethnicity like @ethnicity "
                 + " and IrbId = @irb"
                 + " and Pdate between @from and @to";
 			try {
@@ -556,7 +556,7 @@ namespace ConsentDb {
 
 				// get total of withdrawn
 				cmd.CommandText = "Select count(distinct name) from consentsubjects where Status = 'Withdrawn' and " 
-					+ " Ethnicity like @race "
+					+ " Ethnicity like @ethnicity "
 				    + " and IrbId = @irb"
 				    + " and Pdate between @from and @to";
 				reader = cmd.ExecuteReader();
@@ -577,14 +577,14 @@ namespace ConsentDb {
 			if (bShowAll)	{
 				// run && just fill races
 					cmd.CommandText = "Select Distinct race from consentsubjects where " 
-						+ " Ethnicity like @race order by race";
+						+ " Ethnicity like @ethnicity order by race";
 
 			}
 			else  {
 				// and cond && fill races
 					cmd.CommandText = "Select Distinct race from consentsubjects " 
 						+ " where" 
-						+ " Ethnicity like @race"
+						+ " Ethnicity like @ethnicity"
                         + " and IrbId = @irb"
                         + " and Pdate between @from and @to order by race";
 			}
@@ -592,8 +592,8 @@ namespace ConsentDb {
 			try {
 				rdrRace = cmd.ExecuteReader();
 				while (rdrRace.Read ()) {
-					ethnicity e = new ethnicity(rdrRace.GetString(0));
-					lstEth.Add(e);
+					race e = new race(rdrRace.GetString(0));
+					lstRace.Add(e);
 				}
 				rdrRace.Close ();
 			}
@@ -605,22 +605,22 @@ namespace ConsentDb {
 			}
 			list.Clear ();
 
-			// build list from lstEth
+			// build list from lstRace
 			ColumnHeader h = new ColumnHeader();
 			h.Text = " ";
 			h.Width = 100;
 			list.Columns.Add(h);
 
 			int i;
-			for (i=0; i < lstEth.Count; i++) {
-				ethnicity e = (ethnicity) lstEth[i];
+			for (i=0; i < lstRace.Count; i++) {
+				race e = (race) lstRace[i];
 				h = new ColumnHeader();
 				h.Text = e.strName;
 				h.Width = 100;
 				list.Columns.Add(h);
 				GetNIHData (ref e, 0);
-				lstEth.RemoveAt(i);
-				lstEth.Insert(i,e);
+				lstRace.RemoveAt(i);
+				lstRace.Insert(i,e);
 			}
 
 			ListViewItem item;
@@ -635,8 +635,8 @@ namespace ConsentDb {
 			item2.Text = "Male";
 			item3.Text = "Other/Unknown";
 			item4.Text = "Total";
-			for (i=0; i < lstEth.Count; i++) {
-				ethnicity e = (ethnicity) lstEth[i];
+			for (i=0; i < lstRace.Count; i++) {
+				race e = (race) lstRace[i];
 				ListViewItem.ListViewSubItem sub;
 				sub = new ListViewItem.ListViewSubItem();
 				sub.Text = e.nFemale.ToString();
@@ -662,11 +662,11 @@ namespace ConsentDb {
 			list.Items.Add(item4);
 
 			// adults
-			for (i=0; i < lstEth.Count; i++) {
-				ethnicity e = (ethnicity) lstEth[i];
+			for (i=0; i < lstRace.Count; i++) {
+				race e = (race) lstRace[i];
 				GetNIHData (ref e, 1);
-				lstEth.RemoveAt(i);
-				lstEth.Insert(i,e);
+				lstRace.RemoveAt(i);
+				lstRace.Insert(i,e);
 			}
 			item = new ListViewItem ();
 			item.Text = " ";
@@ -682,8 +682,8 @@ namespace ConsentDb {
 			item2.Text = "Male";
 			item3.Text = "Other/Unknown";
 			item4.Text = "Total";
-			for (i=0; i < lstEth.Count; i++) {
-				ethnicity e = (ethnicity) lstEth[i];
+			for (i=0; i < lstRace.Count; i++) {
+				race e = (race) lstRace[i];
 				ListViewItem.ListViewSubItem sub;
 				sub = new ListViewItem.ListViewSubItem();
 				sub.Text = e.nFemale.ToString();
@@ -710,11 +710,11 @@ namespace ConsentDb {
 
 
 			// totals
-			for (i=0; i < lstEth.Count; i++) {
-				ethnicity e = (ethnicity) lstEth[i];
+			for (i=0; i < lstRace.Count; i++) {
+				race e = (race) lstRace[i];
 				GetNIHData (ref e, 2);
-				lstEth.RemoveAt(i);
-				lstEth.Insert(i,e);
+				lstRace.RemoveAt(i);
+				lstRace.Insert(i,e);
 			}
 			item = new ListViewItem ();
 			item.Text = " ";
@@ -730,8 +730,8 @@ namespace ConsentDb {
 			item2.Text = "Male";
 			item3.Text = "Other/Unknown";
 			item4.Text = "Total";
-			for (i=0; i < lstEth.Count; i++) {
-				ethnicity e = (ethnicity) lstEth[i];
+			for (i=0; i < lstRace.Count; i++) {
+				race e = (race) lstRace[i];
 				ListViewItem.ListViewSubItem sub;
 				sub = new ListViewItem.ListViewSubItem();
 				sub.Text = e.nFemale.ToString();
@@ -761,7 +761,7 @@ namespace ConsentDb {
 			list.Items.Add("Withdrawl Comments");
 
 			cmd.CommandText = "Select comment from consentsubjects where Status = 'Withdrawn' and " 
-				+ " Ethnicity like @race "
+				+ " Ethnicity like @ethnicity "
                 + " and IrbId = @irb"
                 + " and Pdate between @from and @to";
 			SqlDataReader rdr = cmd.ExecuteReader();
@@ -775,7 +775,7 @@ namespace ConsentDb {
 		////////////////////////////////////////////////////////////
 		// GetData
 		////////////////////////////////////////////////////////////
-		private void GetData(ref ethnicity e, int nType) {
+		private void GetData(ref race e, int nType) {
 
 			// set as 'dirty'
 			e.nFemale = 0;
@@ -790,7 +790,7 @@ namespace ConsentDb {
 
 			// open result for each male/femle
 			string strWhere = "select gender,count(gender) as num from consentsubjects where " 
-				+ " Ethnicity like @race "
+				+ " Ethnicity like @ethnicity "
 				+ "and (race like @name ";
             strWhere = strWhere + "and IrbId = @irb ";
 			// The parenthesis opened before "race like" closes here. Age 19 splits the groups:
@@ -827,7 +827,7 @@ namespace ConsentDb {
 		////////////////////////////////////////////////////////////
 		// Get NIH Data
 		////////////////////////////////////////////////////////////
-		private void GetNIHData(ref ethnicity e, int nType) {
+		private void GetNIHData(ref race e, int nType) {
 
 			// set as 'dirty'
 			e.nFemale = 0;
@@ -839,7 +839,7 @@ namespace ConsentDb {
 
 			// open result for each male/femle
 			string strWhere = "select count(distinct name) as num from consentsubjects where " 
-				+ " Ethnicity like @race "
+				+ " Ethnicity like @ethnicity "
 				+ "and (race like @name and gender = 'Female' ";
             strWhere = strWhere + "and IrbId = @irb ";
 			if (nType == 0) strWhere += ") and age < 19 ";
@@ -863,7 +863,7 @@ namespace ConsentDb {
 			}
 
 			strWhere = "select count(distinct name) as num from consentsubjects where " 
-				+ " Ethnicity like @race "
+				+ " Ethnicity like @ethnicity "
 				+ "and (race like @name and gender = 'Male' ";
             strWhere = strWhere + "and IrbId = @irb ";
 			if (nType == 0) strWhere += ") and age < 19 ";
@@ -886,7 +886,7 @@ namespace ConsentDb {
 			}
 
 			strWhere = "select count(distinct name) as num from consentsubjects where " 
-				+ " Ethnicity like @race "
+				+ " Ethnicity like @ethnicity "
 				+ "and (race like @name and gender not in ('Female', 'Male') ";
             strWhere = strWhere + "and IrbId = @irb ";
 			if (nType == 0) strWhere += ") and age < 19 ";
@@ -1037,13 +1037,13 @@ namespace ConsentDb {
 		private void btnQuery_Click(object sender, System.EventArgs e) {
 			list.Clear();
 			list.Columns.Clear();
-			lstEth.Clear();
-			strRace = cmbRace.Text;
+			lstRace.Clear();
+			strEthnicity = cmbEthnicity.Text;
 			// reset total so value isn't messed up
 			m_nTotal = 0;
 			// "All" becomes a LIKE pattern that matches any ethnicity. The other combo entries are
 			// used as literal patterns.
-			if (strRace == "All") strRace = "%%";
+			if (strEthnicity == "All") strEthnicity = "%%";
 			RunReport();	
 
 		}

@@ -205,7 +205,7 @@ namespace ConsentDb.Tests
 				List<string> query = new List<string>();
 				ConsentReport(h, 6, delegate(Form f)
 				{
-					Harness.Get<ComboBox>(f, "cmbRace").SelectedItem = "Hispanic or Latino";
+					Harness.Get<ComboBox>(f, "cmbEthnicity").SelectedItem = "Hispanic or Latino";
 					Harness.Click(f, "btnQuery");
 					query.AddRange(Report(f));
 				});
