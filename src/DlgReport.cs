@@ -267,9 +267,6 @@ namespace ConsentDb {
 		////////////////////////////////////////////////////////////
 		public void RunReport () {
 			label1.Text = "IRB = " + m_strIrb;
-			// This line is overwritten by the next one, which adds the target enrollment. Only the
-			// second text is shown.
-			label2.Text = "Grant = " + m_strGrant;
 			label2.Text = "Grant = " + m_strGrant + "\t\tTarget Enrollment: " + m_strEnrollment;
 			label3.Text = "Study = " + m_strStudy;
 			// The total and withdrawn counts are appended to this label below. It must be reset
@@ -309,9 +306,8 @@ namespace ConsentDb {
 					+ " and Pdate between @from and @to";
 				reader = cmd.ExecuteReader();
 				if (reader.Read ()) {
-					int nWithdraw = reader.GetInt32(0);
-					m_nWithdraw = nWithdraw;
-					label4.Text = label4.Text + "        Total Withdrawn: " + nWithdraw.ToString();
+					m_nWithdraw = reader.GetInt32(0);
+					label4.Text = label4.Text + "        Total Withdrawn: " + m_nWithdraw.ToString();
 				}
 				reader.Close ();
 			}
@@ -561,9 +557,8 @@ namespace ConsentDb {
 				    + " and Pdate between @from and @to";
 				reader = cmd.ExecuteReader();
 				if (reader.Read ()) {
-					int nWithdraw = reader.GetInt32(0);
-					m_nWithdraw = nWithdraw;
-                    label4.Text = label4.Text + "        Total Withdrawn: " + nWithdraw.ToString();
+					m_nWithdraw = reader.GetInt32(0);
+                    label4.Text = label4.Text + "        Total Withdrawn: " + m_nWithdraw.ToString();
 				}
 				reader.Close ();
 			}
