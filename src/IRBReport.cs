@@ -44,12 +44,12 @@ namespace ConsentDb
         public string strTo;
 
         /// <summary>
-        /// Page and SomeVar together track which of the two printed pages comes next;
-        /// btnPrint_Click clears SomeVar so each job starts on page 1.
+        /// Page and JobStarted together track which of the two printed pages comes next;
+        /// btnPrint_Click clears JobStarted so each job starts on page 1.
         /// </summary>
         int Page;
         Button btnEmail;
-        int SomeVar;
+        int JobStarted;
 
         public bool bNIH;
         public bool bIRB;
@@ -758,7 +758,7 @@ namespace ConsentDb
         private void btnPrint_Click(object sender, System.EventArgs e)
         {
 
-            SomeVar = 0;
+            JobStarted = 0;
             PrintDialog pd = new PrintDialog();
             pd.Document = m_print;
 
@@ -774,7 +774,7 @@ namespace ConsentDb
         /// </summary>
         private void m_print_PrintPage(object sender, System.Drawing.Printing.PrintPageEventArgs e)
         {
-            if (SomeVar == 0)
+            if (JobStarted == 0)
             {
                 Page = 1;
             }
@@ -782,7 +782,7 @@ namespace ConsentDb
             // rows.
             if (Page == 1)
             {
-                SomeVar = 1;
+                JobStarted = 1;
                 PrintPage1(e);
                 e.HasMorePages = true;
                 Page = 2;
@@ -802,7 +802,7 @@ namespace ConsentDb
                     PrintPage2(e);
                 e.HasMorePages = false;
                 // Resetting Page to 0 ends the job; the next job sets it back to 1 through
-                // SomeVar.
+                // JobStarted.
                 Page = 0;
             }
 
@@ -810,31 +810,27 @@ namespace ConsentDb
 
         private void PrintPage1(System.Drawing.Printing.PrintPageEventArgs e)
         {
-            System.Drawing.Printing.PrinterResolution nRes = e.PageSettings.PrinterResolution;
             e.Graphics.PageUnit = GraphicsUnit.Point;
 
             SolidBrush brushBlack = new SolidBrush(Color.Black);
             SolidBrush brushGray = new SolidBrush(Color.LightGray);
-            Pen penSmall = new Pen(brushBlack, 1.0f );
-            Pen penLarge = new Pen(brushBlack, 2.0f );
             Graphics gfx = e.Graphics;
 
-            Font fontHeading = new Font("Arial", 14, FontStyle.Bold );
             Font fontBold = new Font("Arial", 9, FontStyle.Bold );
             Font fontNormal = new Font("Arial", 9, FontStyle.Regular );
 
-            int leftmargin = 5;
+            int y = 5;
             int row = 12;
             int x = 10;
             // Drawing starts two rows down, at 5 + 12 + 12 = 29 points.
-            leftmargin += row;
-            leftmargin += row;
+            y += row;
+            y += row;
 
             for (int i = 0; i < listView1.Items.Count; i++)
             {
                 // Do grey line?
                 if ((i % 2) == 1)
-                    gfx.FillRectangle(brushGray, 5 ,leftmargin, 570, row);
+                    gfx.FillRectangle(brushGray, 5 ,y, 570, row);
 
                 //Do data
                 ListViewItem item = listView1.Items[i];
@@ -849,7 +845,7 @@ namespace ConsentDb
 
                     for (int j = 0; j < item.SubItems.Count; j++)
                     {
-                        gfx.DrawString(item.SubItems[j].Text, fontBold, brushBlack, x, leftmargin);
+                        gfx.DrawString(item.SubItems[j].Text, fontBold, brushBlack, x, y);
                         // The first column is 200 points wide and the others 100, so cells start
                         // at x = 10, 210, 310, 410 and 510.
                         x += 100;
@@ -862,38 +858,33 @@ namespace ConsentDb
                 {
                     for (int j = 0; j < item.SubItems.Count; j++)
                     {
-                        gfx.DrawString(item.SubItems[j].Text, fontNormal, brushBlack, x, leftmargin);
+                        gfx.DrawString(item.SubItems[j].Text, fontNormal, brushBlack, x, y);
                         x += 100;
                         if (j == 0)
                             x += 100;
                     }
                 }
 
-                leftmargin += row;
+                y += row;
             }
         }
 
 
         private void PrintPage2(System.Drawing.Printing.PrintPageEventArgs e)
         {
-            System.Drawing.Printing.PrinterResolution nRes = e.PageSettings.PrinterResolution;
             e.Graphics.PageUnit = GraphicsUnit.Point;
 
             SolidBrush brushBlack = new SolidBrush(Color.Black);
-            SolidBrush brushGray = new SolidBrush(Color.LightGray);
-            Pen penSmall = new Pen(brushBlack, 1.0f );
-            Pen penLarge = new Pen(brushBlack, 2.0f );
             Graphics gfx = e.Graphics;
 
-            Font fontHeading = new Font("Arial", 14, FontStyle.Bold );
             Font fontBold = new Font("Arial", 9, FontStyle.Bold );
             Font fontNormal = new Font("Arial", 9, FontStyle.Regular );
 
-            int leftmargin = 5;
+            int y = 5;
             int row = 12;
             int x = 10;
-            leftmargin += row;
-            leftmargin += row;
+            y += row;
+            y += row;
 
             int i;
             ListViewItem item;
@@ -920,7 +911,7 @@ namespace ConsentDb
 
                     for (int j = 0; j < item.SubItems.Count; j++)
                     {
-                        gfx.DrawString(item.SubItems[j].Text, fontBold, brushBlack, x, leftmargin);
+                        gfx.DrawString(item.SubItems[j].Text, fontBold, brushBlack, x, y);
                         x += 100;
                         if (j == 0)
                             x += 100;
@@ -931,18 +922,18 @@ namespace ConsentDb
                 {
                     for (int j = 0; j < item.SubItems.Count; j++)
                     {
-                        gfx.DrawString(item.SubItems[j].Text, fontNormal, brushBlack, x, leftmargin);
+                        gfx.DrawString(item.SubItems[j].Text, fontNormal, brushBlack, x, y);
                         x += 100;
                         if (j == 0)
                             x += 100;
                     }
                 }
 
-                leftmargin += row;
+                y += row;
             }
 
-            // Clearing SomeVar here lets the next job restart at page 1.
-            SomeVar = 0;
+            // Clearing JobStarted here lets the next job restart at page 1.
+            JobStarted = 0;
         }
 
         private void btnEmail_Click(object sender, System.EventArgs e)
