@@ -352,9 +352,7 @@ namespace ConsentDb
             item = new ListViewItem();
             item.Text = "Unique Subjects:";
 
-            // The format arguments past IrbId are not referenced by the template and are ignored
-            // by string.Format.
-            cmd.CommandText = string.Format( "Select count (distinct name) from consentsubjects where {0} and irbId = {1} and name not in " + sExcludeName + " ", strDate, IrbId, NotDate );
+            cmd.CommandText = string.Format( "Select count (distinct name) from consentsubjects where {0} and irbId = {1} and name not in " + sExcludeName + " ", strDate, IrbId );
             nTotal = (int)cmd.ExecuteScalar();
             item.SubItems.Add( nTotal.ToString() );
             listView1.Items.Add( item );
@@ -364,11 +362,11 @@ namespace ConsentDb
             item.Text = "Repeat Subjects:";
 
             // First query is for a count of all
-            cmd.CommandText = string.Format( "Select count (*) from consentsubjects where {0} and irbId = {1} and name in  " + sExcludeName, strDate, IrbId, NotDate );
+            cmd.CommandText = string.Format( "Select count (*) from consentsubjects where {0} and irbId = {1} and name in  " + sExcludeName, strDate, IrbId );
             nTotal = (int)cmd.ExecuteScalar();
 
             // Second query is to find repeats of people that ARE NOT in the excluded list
-            cmd.CommandText = string.Format( "Select count (name) from consentsubjects where {0} and irbId = {1} and name not in " + sExcludeName + " group by name having count(name) > 1", strDate, IrbId, NotDate );
+            cmd.CommandText = string.Format( "Select count (name) from consentsubjects where {0} and irbId = {1} and name not in " + sExcludeName + " group by name having count(name) > 1", strDate, IrbId );
 
             rdr = cmd.ExecuteReader();
             while( rdr.Read() )
@@ -386,7 +384,7 @@ namespace ConsentDb
 
             /// 
             // Now do the queries for the ages
-            DoAge( strDate, NotDate, sExcludeName );
+            DoAge( strDate, sExcludeName );
 
 
 
@@ -468,7 +466,7 @@ namespace ConsentDb
         /// Each child is counted only if they have no record above 18 in range, so someone enrolled
         /// at 17 and again at 19 counts only as an adult.
         /// </summary>
-        void DoAge(string date, string NotDate, string sExcludeName )
+        void DoAge(string date, string sExcludeName )
         {
             // Generate a list of males/females that we don't want to count
             // again. We have to generate this list so that we
@@ -476,8 +474,8 @@ namespace ConsentDb
             // so we want to find everyone that has "any" age that
             // is over 18 in any column.
             ArrayList listMaleAdults;
-            string query1;
-            string query2;
+            string sMaleAdults;
+            string sFemaleAdults;
 
             ArrayList listFemaleAdults;
 
@@ -492,7 +490,7 @@ namespace ConsentDb
 
             // These quoted name lists feed the "not in" filters of the pediatric queries; an empty
             // list becomes "('')", which removes nothing but the empty name.
-            query1 = "('" + string.Join( "','", (string[])listMaleAdults.ToArray( typeof(string) ) ) + "')";
+            sMaleAdults = "('" + string.Join( "','", (string[])listMaleAdults.ToArray( typeof(string) ) ) + "')";
 
             // Do Adult Males
             int nTotal = listMaleAdults.Count;
@@ -511,7 +509,7 @@ namespace ConsentDb
             }
             rdr.Close();
 
-            query2 = "('" + string.Join( "','", (string[])listFemaleAdults.ToArray( typeof(string) ) ) + "')";
+            sFemaleAdults = "('" + string.Join( "','", (string[])listFemaleAdults.ToArray( typeof(string) ) ) + "')";
 
             // Do Adult Females
             nTotal = listFemaleAdults.Count;
@@ -521,7 +519,7 @@ namespace ConsentDb
             listView1.Items.Add( item );
 
             // Do Pediatric males
-            cmd.CommandText = string.Format("Select count (distinct name) from consentsubjects where {0} and irbId = {1} and gender='Male' and age <= 18 and name not in " + sExcludeName + " and name not in " + query1 + " ", date, IrbId, NotDate );
+            cmd.CommandText = string.Format("Select count (distinct name) from consentsubjects where {0} and irbId = {1} and gender='Male' and age <= 18 and name not in " + sExcludeName + " and name not in " + sMaleAdults + " ", date, IrbId );
             nTotal = (int)cmd.ExecuteScalar();
             item = new ListViewItem();
             item.Text = "Pediatric Males:";
@@ -529,7 +527,7 @@ namespace ConsentDb
             listView1.Items.Add( item );
 
             // Do Pediatric Females
-            cmd.CommandText = string.Format("Select count (distinct name) from consentsubjects where {0} and irbId = {1} and gender='Female' and age <= 18 and name not in " + sExcludeName + " and name not in " + query2 + " ", date, IrbId, NotDate );
+            cmd.CommandText = string.Format("Select count (distinct name) from consentsubjects where {0} and irbId = {1} and gender='Female' and age <= 18 and name not in " + sExcludeName + " and name not in " + sFemaleAdults + " ", date, IrbId );
             nTotal = (int)cmd.ExecuteScalar();
             item = new ListViewItem();
             item.Text = "Pediatric Females:";
