@@ -1176,10 +1176,10 @@ namespace ConsentDb
 
 		private void FillStudy()
 		{
-			string sLabel = cmbGrant.Text;
+			string strGrant = cmbGrant.Text;
 
 			// A blank grant leaves the current study choices unchanged.
-			if (sLabel.Length == 0)
+			if (strGrant.Length == 0)
 			{
 				return;
 			}
@@ -1187,7 +1187,7 @@ namespace ConsentDb
 			cmbStudy.Items.Clear();
 
 			cmd.CommandText = "select projecttitle, grantno from grants inner join projects on grants.grantid = projects.grantid where grantno = @p0";
-			SetParameters(sLabel);
+			SetParameters(strGrant);
 			SqlDataReader reader = null;
 			try
 			{
